@@ -569,4 +569,39 @@ namespace CalmeDor.Utilities.Gui {
         public bool AltDown { get{ return IsFlagging(0x20); } set { Flag(value,0x20); } }
         public bool IsUp { get{ return IsFlagging(0x80); } set { Flag(value,0x80); } }
     }
+    public delegate void KeyboardHookedEventHandler(object sender, KeyboardHookedEventArgs e);
+    public enum KeyboardUpDown { Up, Down }
+    public enum KeyboardMessage { KeyDown = 0x100, KeyUp = 0x101, SysKeyDown = 0x104, SysKeyUp = 0x105 }
+    internal struct KeyboardState {
+        public Keys KeyCode;
+        public int ScanCode;
+        public KeyboardStateFlag Flag;
+    }
+    /// <summary>
+    /// Hooks the keyboard messages of this program's message loop. A handler that sets Cancel
+    /// swallows the message.
+    /// </summary>
+    public class KeyboardHook : IMessageFilter, IDisposable {
+        private KeyboardHookedEventHandler handler;
+        public KeyboardHook(KeyboardHookedEventHandler handler) {
+            this.handler=handler;
+            Application.AddMessageFilter(this);
+        }
+        public bool PreFilterMessage(ref Message m) {
+            if(!Enum.IsDefined(typeof(KeyboardMessage),m.Msg)) return false;
+            long lParam=m.LParam.ToInt64();
+            KeyboardState state=new KeyboardState();
+            state.KeyCode=(Keys)m.WParam.ToInt32();
+            state.ScanCode=(int)((lParam>>16)&0xFF);
+            state.Flag.IsExtended=(lParam&0x01000000)!=0;
+            state.Flag.AltDown=(lParam&0x20000000)!=0;
+            state.Flag.IsUp=(lParam&0x80000000)!=0;
+            KeyboardHookedEventArgs e=new KeyboardHookedEventArgs((KeyboardMessage)m.Msg,ref state);
+            handler(this,e);
+            return e.Cancel;
+        }
+        public void Dispose() {
+            Application.RemoveMessageFilter(this);
+        }
+    }
 }
