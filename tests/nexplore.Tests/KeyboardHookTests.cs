@@ -11,7 +11,7 @@ namespace nexplore.Tests
 		const int WM_KEYDOWN = 0x100, WM_KEYUP = 0x101;
 
 		/// <summary>
-		/// Posts a key message to the browser, through the UI thread's message loop.
+		/// Posts a key message to the browser, through the UI thread's message loop (Mono's PostMessage).
 		/// </summary>
 		static void Post(MainForm form, int msg, Keys key)
 		{
@@ -34,7 +34,7 @@ namespace nexplore.Tests
 			Post(form, WM_KEYUP, Keys.A);
 			Assert.False(Ui.Do(() => form.hiddenBoxVisible));
 			Post(form, WM_KEYUP, Keys.F1);
-			Assert.True(Ui.Do(() => form.hiddenBoxVisible));
+			Ui.WaitFor(() => form.hiddenBoxVisible);
 			Ui.Do(() => Ctrl(form).EnableShortcutKey = false);
 			Post(form, WM_KEYUP, Keys.F1);
 			Assert.True(Ui.Do(() => form.hiddenBoxVisible));
