@@ -63,7 +63,8 @@ namespace nexplore
 				newAC.logCheckTimer = new System.Timers.Timer(250);
 				newAC.logCheckTimer.Elapsed += new System.Timers.ElapsedEventHandler(
 					(object e,System.Timers.ElapsedEventArgs s) => { 
-						newAC.LogCheck();
+						lock (newAC)
+							newAC.LogCheck();
 				}); ;
 				return newAC;
 			} catch {
@@ -130,8 +131,9 @@ namespace nexplore
 			if (pastLog == tmpLog)
 				return null;
 
+			// A shorter log was cleared and started again, e.g. on reconnecting: all of it is new.
 			if (tmpLog.Length - pastLog.Length < 0)
-				return null;
+				pastLog = "";
 
 			string newlog = tmpLog.Substring(0, tmpLog.Length - pastLog.Length);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
 using System.Xml;
 
@@ -196,7 +197,7 @@ namespace nexplore {
         private void LoadSettings() {
             settings = new Settings("nexplore");
             if (!settings.Load(System.Windows.Forms.Application.StartupPath + @"\" + settingFileName)
-                    || Convert.ToSingle(settings.GetValue("SettingVersion")) > MainForm.settingVersion) {
+                    || Convert.ToSingle(settings.GetValue("SettingVersion"), CultureInfo.InvariantCulture) > MainForm.settingVersion) {
                 // The file path is given here so that Save on close writes to the same file even
                 // when the load failed.
                 settings = new Settings("nexplore", System.Windows.Forms.Application.StartupPath + @"\" + settingFileName);
@@ -213,7 +214,7 @@ namespace nexplore {
             }
             // Settings.Add throws on a key that already exists. So a file must not already contain
             // a key that a newer version adds.
-            if (Convert.ToSingle(settings.GetValue("SettingVersion")) < 1.02f) {
+            if (Convert.ToSingle(settings.GetValue("SettingVersion"), CultureInfo.InvariantCulture) < 1.02f) {
                 settings.Add("CtrlOpacity", "90");
                 // Unableだと書き込みできないためvalueを持たせる必要あり
                 for (int i = 1; i <= 6; i++) {
@@ -224,7 +225,7 @@ namespace nexplore {
                 settings.SetValue("SettingVersion", "1.02");
             }
             // Runs for every file below 1.03, including defaults that were just upgraded to 1.02.
-            if (Convert.ToSingle(settings.GetValue("SettingVersion")) < MainForm.settingVersion) {
+            if (Convert.ToSingle(settings.GetValue("SettingVersion"), CultureInfo.InvariantCulture) < MainForm.settingVersion) {
                 settings.Add("EnableShortcutKey", "False");
                 settings.SetValue("SettingVersion", "1.03");
             }

@@ -58,6 +58,20 @@ namespace nexplore.Tests
 		}
 
 		[Fact]
+		public void LogThatIsClearedAndStartsAgainIsReportedAnew()
+		{
+			Ui.WriteSettings();
+			MainForm form = StartCaptured();
+			Run(form, "SEND とても長い一行目");
+			Ui.WaitFor(() => Ui.Field<string>(Ctrl(form), "chatLog") != "");
+			// The applet clears its log, as on reconnecting.
+			Ui.Do(() => Ui.Field<System.Collections.Generic.List<FNF.WindowController.Window>>(form.appletCtrl, "appletWindows")[2]
+				.GetChildList()[0].SetText(""));
+			Run(form, "SEND 二");
+			Ui.WaitFor(() => Ui.Field<string>(Ctrl(form), "chatLog").StartsWith("二\r\n"));
+		}
+
+		[Fact]
 		public void SvpaAndSvpuSaveThePictureAsPng()
 		{
 			string folder = Path.GetDirectoryName(Temp("/"));

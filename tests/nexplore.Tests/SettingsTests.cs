@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using Xunit;
 
@@ -50,6 +51,19 @@ namespace nexplore.Tests
 			MainForm form = Start();
 			Assert.Equal("1.03", form.settings.GetValue("SettingVersion"));
 			Assert.Equal(DefaultURL, form.settings.GetValue("TargetURL"));
+		}
+
+		[Fact]
+		public void Version103FileIsKeptUnderACommaDecimalCulture()
+		{
+			Ui.WriteSettings();
+			CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+			try {
+				MainForm form = Start();
+				Assert.Equal(Ui.PageUrl, form.settings.GetValue("TargetURL"));
+			} finally {
+				CultureInfo.DefaultThreadCurrentCulture = null;
+			}
 		}
 
 		[Fact]
