@@ -19,7 +19,7 @@ namespace nexplore {
         private delegate object InvokeDelegate();
 
         public AppletController appletCtrl;
-        private HtmlElement pageElementG;
+        private HtmlElement appletElement;
 
         private CalmeDor.Utilities.Gui.KeyboardHook kbhk;
         public CommandParser.CommandParser cmdParser;
@@ -114,9 +114,9 @@ namespace nexplore {
                             }
                         }
                         // 抽出したアプレットをBodyに追加 
-                        pageElementG = elt;
+                        appletElement = elt;
                         this.Invoke((InvokeDelegate)delegate {
-                            webBrowser1.Document.Body.AppendChild(pageElementG);
+                            webBrowser1.Document.Body.AppendChild(appletElement);
                             webBrowser1.Visible = true;
                             label1.Text = "";
                             ctrlForm.nonowaButtonSetText("捕捉中");
