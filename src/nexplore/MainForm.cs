@@ -358,7 +358,7 @@ namespace nexplore {
                     case Keys.F4:
                     case Keys.F5:
                     case Keys.F6:
-                        ctrlForm.function_Click(((object)(e.KeyCode)).ToString());
+                        ctrlForm.function_Click(e.KeyCode.ToString());
                         break;
                     default:
                         break;
