@@ -62,10 +62,10 @@ namespace nexplore
 
 				newAC.logCheckTimer = new System.Timers.Timer(250);
 				newAC.logCheckTimer.Elapsed += new System.Timers.ElapsedEventHandler(
-					(object e,System.Timers.ElapsedEventArgs s) => { 
+					(object sender,System.Timers.ElapsedEventArgs e) => { 
 						lock (newAC)
 							newAC.LogCheck();
-				}); ;
+				});
 				return newAC;
 			} catch {
 				return null;
